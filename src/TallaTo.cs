@@ -85,6 +85,7 @@ namespace tallato
                 // Start the new file in preferred programm
                 System.Diagnostics.Process outProcess = new System.Diagnostics.Process();
                 outProcess.StartInfo.FileName = outputdir.FullName + outfname + ".xlsx";
+                outProcess.StartInfo.UseShellExecute = true;
                 outProcess.Start();
             }
         }
@@ -104,9 +105,9 @@ namespace tallato
                         if (csvfiles.Count == 0)
                         {
                             // The output folder comes from the first accepted CSV, even when that
-                            // file is the info file; the trailing backslash lets the file name be
+                            // file is the info file; the trailing separator lets the file name be
                             // appended directly.
-                            outputdir = new DirectoryInfo(file.DirectoryName + "\\" );
+                            outputdir = new DirectoryInfo(file.DirectoryName + Path.DirectorySeparatorChar );
                         }
 
                         // A CSV whose name contains "info-curmodel" becomes the info file instead

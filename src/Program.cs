@@ -1,0 +1,10 @@
+namespace tallato
+{
+    class Program
+    {
+        static void Main(string[] args)
+        {
+            new TallaTo(args);
+        }
+    }
+}
