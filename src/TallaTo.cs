@@ -65,22 +65,29 @@ namespace tallato
                 }
 
                 excelApp.DisplayAlerts = false;
-                // Workbooks.Add gives a workbook with a blank first sheet, which MergeCsv deletes
-                // at the end.
-                excelWorkbook = excelApp.Workbooks.Add();
-                wbTarget = excelApp.ActiveWorkbook;
+                try
+                {
+                    // Workbooks.Add gives a workbook with a blank first sheet, which MergeCsv deletes
+                    // at the end.
+                    excelWorkbook = excelApp.Workbooks.Add();
+                    wbTarget = excelApp.ActiveWorkbook;
 
-                MergeCsv();
+                    MergeCsv();
 
-                CreateOverviewSheet();
+                    CreateOverviewSheet();
 
-                /* Save the Workbook and quit Excel. */
-                Console.WriteLine("Outputfile:" + outputdir.FullName + outfname + ".xlsx");
-                // The output path needs outputdir to end in a separator, which AnalyseArgs makes
-                // sure of. The name gets its prefix only when an info file was found.
-                excelWorkbook.SaveAs(outputdir.FullName + outfname + ".xlsx", Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing, XlSaveAsAccessMode.xlNoChange, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing);
-                // The file is opened with its default program only after Excel has quit.
-                excelApp.Quit();
+                    /* Save the Workbook and quit Excel. */
+                    Console.WriteLine("Outputfile:" + outputdir.FullName + outfname + ".xlsx");
+                    // The output path needs outputdir to end in a separator, which AnalyseArgs makes
+                    // sure of. The name gets its prefix only when an info file was found.
+                    excelWorkbook.SaveAs(outputdir.FullName + outfname + ".xlsx", Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing, XlSaveAsAccessMode.xlNoChange, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing);
+                }
+                finally
+                {
+                    // Excel quits even when the merge fails.
+                    // The file is opened with its default program only after Excel has quit.
+                    excelApp.Quit();
+                }
 
                 // Start the new file in preferred programm
                 System.Diagnostics.Process outProcess = new System.Diagnostics.Process();
@@ -237,14 +244,14 @@ namespace tallato
 
             er = ws.Range[ws.Cells[3, 1], ws.Cells[1 + i, 2]];
             er.Borders.LineStyle = XlLineStyle.xlContinuous;
-            er.Borders.Color = Color.FromArgb(23, 123, 16);
+            er.Borders.Color = ColorTranslator.ToOle(Color.FromArgb(23, 123, 16));
 
-            er.BorderAround2(XlLineStyle.xlContinuous, XlBorderWeight.xlThick, XlColorIndex.xlColorIndexAutomatic, Color.FromArgb(23, 123, 16));
+            er.BorderAround2(XlLineStyle.xlContinuous, XlBorderWeight.xlThick, XlColorIndex.xlColorIndexAutomatic, ColorTranslator.ToOle(Color.FromArgb(23, 123, 16)));
 
-            er.Borders[XlBordersIndex.xlEdgeTop].Color = Color.FromArgb(23, 123, 16);
-            er.Borders[XlBordersIndex.xlEdgeLeft].Color = Color.FromArgb(23, 123, 16);
-            er.Borders[XlBordersIndex.xlEdgeRight].Color = Color.FromArgb(23, 123, 16);
-            er.Borders[XlBordersIndex.xlEdgeBottom].Color = Color.FromArgb(23, 123, 16);
+            er.Borders[XlBordersIndex.xlEdgeTop].Color = ColorTranslator.ToOle(Color.FromArgb(23, 123, 16));
+            er.Borders[XlBordersIndex.xlEdgeLeft].Color = ColorTranslator.ToOle(Color.FromArgb(23, 123, 16));
+            er.Borders[XlBordersIndex.xlEdgeRight].Color = ColorTranslator.ToOle(Color.FromArgb(23, 123, 16));
+            er.Borders[XlBordersIndex.xlEdgeBottom].Color = ColorTranslator.ToOle(Color.FromArgb(23, 123, 16));
 
             // The first value names the output: dots become dashes and the text is lowercased,
             // e.g. "A.1" with the default name gives "a-1-info-model". If row 2 has no first

@@ -246,10 +246,10 @@ namespace Microsoft.Office.Interop.Excel
         public Borders Borders => new Borders(xl);
 
         // xlContinuous in xlThick, the one line style and weight here, drawn in the given colour.
-        public void BorderAround2(XlLineStyle LineStyle, XlBorderWeight Weight, XlColorIndex ColorIndex, Color Color)
+        public void BorderAround2(XlLineStyle LineStyle, XlBorderWeight Weight, XlColorIndex ColorIndex, object Color)
         {
             xl.Style.Border.OutsideBorder = XLBorderStyleValues.Thick;
-            xl.Style.Border.OutsideBorderColor = XLColor.FromColor(Color);
+            xl.Style.Border.OutsideBorderColor = Borders.FromOle(Color);
         }
 
         public void Copy()
@@ -293,7 +293,14 @@ namespace Microsoft.Office.Interop.Excel
         // xlContinuous, the one line style here, in Excel's default thin weight.
         public XlLineStyle LineStyle { set => xl.Style.Border.OutsideBorder = xl.Style.Border.InsideBorder = XLBorderStyleValues.Thin; }
 
-        public Color Color { set => xl.Style.Border.OutsideBorderColor = xl.Style.Border.InsideBorderColor = XLColor.FromColor(value); }
+        public object Color { set => xl.Style.Border.OutsideBorderColor = xl.Style.Border.InsideBorderColor = FromOle(value); }
+
+        // Excel takes a colour as an OLE colour number (red in the low byte); a value that is no number, such
+        // as a System.Drawing.Color, can't be passed on and fails.
+        internal static XLColor FromOle(object color)
+        {
+            return XLColor.FromColor(ColorTranslator.FromOle(System.Convert.ToInt32(color, CultureInfo.InvariantCulture)));
+        }
 
         public Border this[XlBordersIndex index] => new Border(xl, index);
     }
@@ -309,11 +316,11 @@ namespace Microsoft.Office.Interop.Excel
             this.index = index;
         }
 
-        public Color Color
+        public object Color
         {
             set
             {
-                XLColor color = XLColor.FromColor(value);
+                XLColor color = Borders.FromOle(value);
                 switch (index)
                 {
                     case XlBordersIndex.xlEdgeTop: xl.FirstRow().Style.Border.TopBorderColor = color; break;

@@ -51,6 +51,7 @@ namespace tallato.Tests
             Assert.Equal("A.1", overview.Cell(3, 2).Value);
             Assert.Equal("Version:", overview.Cell(4, 1).Value);
             Assert.Equal(3.0, overview.Cell(4, 2).Value);
+            Assert.Equal(XLColor.FromArgb(23, 123, 16), overview.Cell(3, 1).Style.Border.TopBorderColor);
         }
 
         [Fact]
