@@ -269,7 +269,7 @@ namespace tallato
             ws.Name = "overview";
             ws.Cells[1, 1] = "Overview";
 
-            er = ws.Cells[1, 1] as Microsoft.Office.Interop.Excel.Range;
+            er = ws.Cells[1, 1];
             er.Font.Size = 24;
             er.Font.Bold = true;
 
